@@ -1,0 +1,8 @@
+using System;
+
+namespace Garteno.FleetData.Workbook
+{
+    public class MissingDataException : Exception
+    {
+    }
+}
