@@ -191,7 +191,7 @@ namespace Garteno.FleetData.Xlml
                 throw new FieldAccessException(ToString() + ".AddRow(string, string) : Could not find the first row.");
             }
             XElement columnNode = FirstRowNode.Elements(XlmlWorkbook.Namespace + "Cell")
-                    .Select(rowCell => new { rowCell, dataElement = rowCell.Element(XlmlWorkbook.Namespace + "Data") })
+                    .Select(headerCell => new { rowCell = headerCell, dataElement = headerCell.Element(XlmlWorkbook.Namespace + "Data") })
                     .Where(q => q.dataElement != null && q.dataElement.Value == columnName)
                     .Select(q => q.rowCell).FirstOrDefault();
             
@@ -318,6 +318,7 @@ namespace Garteno.FleetData.Xlml
             {
                 var cellList = row.Elements(XlmlWorkbook.Namespace + "Cell");
                 long index = 1;
+                results.Add(string.Empty);
                 foreach (XElement cell in cellList)
                 {
                     if (cell.Attribute(XlmlWorkbook.Namespace + "Index") != null)
@@ -326,12 +327,11 @@ namespace Garteno.FleetData.Xlml
                     }
                     if (index == columnNumber)
                     {
-                        results.Add(cell.Value);
+                        results[results.Count - 1] = cell.Value;
                         break;
                     }
                     else if (index > columnNumber || index > columnCount)
                     {
-                        results.Add(string.Empty);
                         break;
                     }
                     index++;
