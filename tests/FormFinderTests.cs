@@ -67,6 +67,13 @@ namespace FleetData.Tests
 				{ "VehicleForm", "UI200" },
 				{ "VehicleForm", "UI100" }
 			}, pairs);
+
+			// Readers that share only reading hold both files, so that opening them for writing fails as on a read-only file.
+			using (File.OpenRead(_manifest))
+			using (File.OpenRead(Path.Combine(_folder, "desktop.bin")))
+			{
+				Assert.Equal(pairs, new ComFormFinder().FindForms(_manifest, "Desktop", ref uiids));
+			}
 		}
 
 		[Fact]

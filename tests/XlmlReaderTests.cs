@@ -73,6 +73,9 @@ namespace FleetData.Tests
         public void GetColumnData_GivesOneEntryPerRow()
         {
             Assert.Equal(new[] { "Model", "FH16", "Actros", "", "" }, _reader.GetColumnData(_file, "Fleet", "Model"));
+
+            File.WriteAllText(_file, Workbook.Replace(@" ss:ExpandedColumnCount=""3"" ss:ExpandedRowCount=""5""", ""));
+            Assert.Equal(new[] { "Model", "FH16", "Actros", "", "" }, _reader.GetColumnData(_file, "Fleet", "Model"));
         }
 
         [Fact]

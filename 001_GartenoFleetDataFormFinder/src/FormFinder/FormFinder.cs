@@ -25,7 +25,7 @@ namespace Garteno.Fleetdata.FormFinder
             var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             formatter.Binder = new ManifestBinder();
 
-            System.IO.FileStream fileStream = new System.IO.FileStream(manifestFileName, System.IO.FileMode.Open);
+            System.IO.FileStream fileStream = new System.IO.FileStream(manifestFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             Object manifestgraph = formatter.Deserialize(fileStream);
             fileStream.Close();
 
@@ -38,7 +38,7 @@ namespace Garteno.Fleetdata.FormFinder
             // manifest will list dependency .bin files as relative to the manifest file, so need to pass absolute path to Deserialize.
             var depFileName = manifest[tierName];
             var directory = System.IO.Path.GetDirectoryName(manifestFileName);
-            fileStream = new System.IO.FileStream(System.IO.Path.Combine(directory, depFileName), System.IO.FileMode.Open);
+            fileStream = new System.IO.FileStream(System.IO.Path.Combine(directory, depFileName), System.IO.FileMode.Open, System.IO.FileAccess.Read);
             Object dependgraph = formatter.Deserialize(fileStream);
             fileStream.Close();
 

@@ -141,7 +141,7 @@ namespace Garteno.FleetData.Xlml
             XElement cell;
             if (ColumnHeaderIndex.TryGetValue(columnName, out index) && NodeIndex.TryGetValue(index, out cell))
             {
-                cell.Value = value;
+                UpdateColumn(index, value);
             }
         }
 
@@ -281,6 +281,10 @@ namespace Garteno.FleetData.Xlml
                 {
                     RowElement.Add(xlmlColumn.ColumnElement);
                 }
+                NodeIndex.Add(index, xlmlColumn.ColumnElement);
+                _valueIndex = null;
+                _columnHeaderIndex = null;
+                _columns = null;
             }
         }
         public void UpdateColumn(long index, string newRowName)
@@ -302,6 +306,9 @@ namespace Garteno.FleetData.Xlml
                 NodeIndex[index].Add(data);
             }
             UpdateCellIndex(NodeIndex[index], index);
+            _valueIndex = null;
+            _columnHeaderIndex = null;
+            _columns = null;
         }
         private void UpdateCellIndex(XElement cellElement, long index)
         {

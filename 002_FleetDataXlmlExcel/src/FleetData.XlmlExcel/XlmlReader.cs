@@ -35,21 +35,27 @@ namespace Garteno.FleetData.Xlml
         }
         public void AddColumn(string filename, string worksheetName, string columnName)
         {
-            XlmlWorkbook workbook = XlmlWorkbook.ExclusiveReadWrite(filename);
-            workbook.Worksheets[worksheetName].AddColumn(columnName);
-            workbook.Save();
+            using (XlmlWorkbook workbook = XlmlWorkbook.ExclusiveReadWrite(filename))
+            {
+                workbook.Worksheets[worksheetName].AddColumn(columnName);
+                workbook.Save();
+            }
         }
         public void AddRow(string filename, string worksheetName, string columnName, string rowName)
         {
-            XlmlWorkbook workbook = XlmlWorkbook.ExclusiveReadWrite(filename);
-            workbook.Worksheets[worksheetName].AddRow(columnName, rowName);
-            workbook.Save();
+            using (XlmlWorkbook workbook = XlmlWorkbook.ExclusiveReadWrite(filename))
+            {
+                workbook.Worksheets[worksheetName].AddRow(columnName, rowName);
+                workbook.Save();
+            }
         }
         public void InsertIntoExistingRow(string filename, string worksheetName, string columnName, string serialNumber)
         {
-            XlmlWorkbook workbook = XlmlWorkbook.ExclusiveReadWrite(filename);
-            workbook.Worksheets[worksheetName].UpdateColumn(columnName, "", serialNumber);
-            workbook.Save();
+            using (XlmlWorkbook workbook = XlmlWorkbook.ExclusiveReadWrite(filename))
+            {
+                workbook.Worksheets[worksheetName].UpdateColumn(columnName, "", serialNumber);
+                workbook.Save();
+            }
         }
         public string[] GetColumnData(string fileName, string worksheetName, string columnName)
         {

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Xml.Linq;
 using Garteno.FleetData.Workbook;
@@ -5,7 +6,7 @@ using System.Collections.Generic;
 
 namespace Garteno.FleetData.Xlml
 {
-    internal class XlmlWorkbook:IWorkbook
+    internal class XlmlWorkbook:IWorkbook, IDisposable
     {
         internal static XNamespace Namespace=XNamespace.Get("urn:schemas-microsoft-com:office:spreadsheet");
 
@@ -52,15 +53,25 @@ namespace Garteno.FleetData.Xlml
 
         private string _path;
         private XDocument _document = null;
+        private Stream _lockedFile = null;
         protected virtual XDocument XlmlDocument
         {
             get
             {
                 if (_document == null)
                 {
-                    using (var fileStream = OpenFile())
+                    if (_exclusiveReadWrite)
                     {
-                        _document = XDocument.Load(fileStream);
+                        // Held open until Dispose, so that no other writer comes between loading and saving:
+                        _lockedFile = OpenFile();
+                        _document = XDocument.Load(_lockedFile);
+                    }
+                    else
+                    {
+                        using (var fileStream = OpenFile())
+                        {
+                            _document = XDocument.Load(fileStream);
+                        }
                     }
                 }
                 return _document;
@@ -106,7 +117,24 @@ namespace Garteno.FleetData.Xlml
 
         public void Save()
         {
-            XlmlDocument.Save(WorkbookPath);
+            XDocument document = XlmlDocument;
+            if (_lockedFile == null)
+            {
+                document.Save(WorkbookPath);
+                return;
+            }
+            _lockedFile.SetLength(0);
+            document.Save(_lockedFile);
+            _lockedFile.Flush();
+        }
+
+        public void Dispose()
+        {
+            if (_lockedFile != null)
+            {
+                _lockedFile.Dispose();
+                _lockedFile = null;
+            }
         }
     }
 }

@@ -310,8 +310,8 @@ namespace Garteno.FleetData.Xlml
                 return new string[0];
             }
             XElement tableNode = WorksheetElement.Element(XlmlWorkbook.Namespace + "Table");
-            int columnCount = Convert.ToInt32(tableNode.Attribute(XlmlWorkbook.Namespace + "ExpandedColumnCount").Value);
-            int rowCount = Convert.ToInt32(tableNode.Attribute(XlmlWorkbook.Namespace + "ExpandedRowCount").Value);
+            long columnCount = ColumnCount;
+            long rowCount = RowCount;
             var results = new List<string>();
             long columnNumber = ColumnSet.Columns[columnName].Index;
             foreach (XElement row in tableNode.Elements(XlmlWorkbook.Namespace + "Row"))
@@ -330,7 +330,7 @@ namespace Garteno.FleetData.Xlml
                         results[results.Count - 1] = cell.Value;
                         break;
                     }
-                    else if (index > columnNumber || index > columnCount)
+                    else if (index > columnNumber || (columnCount != NO_COLUMN_COUNT && index > columnCount))
                     {
                         break;
                     }
