@@ -89,10 +89,10 @@ namespace Garteno.Fleetdata.FormFinder
             int j = 0;
             foreach (var kv in rgraph)
             {
-                foreach (string uiro in kv.Value)
+                foreach (string uiid in kv.Value)
                 {
                     result[j,0] = kv.Key;
-                    result[j,1] = uiro;
+                    result[j,1] = uiid;
                     ++j;
                 }
             }

@@ -26,9 +26,9 @@ namespace Garteno.FleetData.FormFinder
 			var formMapFileName = manifestDict[tierName];
 			var basePath = Path.GetDirectoryName(manifestFileName);
 			Dictionary<string, IList<string>> formMap = null;
-			using (var manifestStream = new FileStream(Path.Combine(basePath, formMapFileName), FileMode.Open, FileAccess.Read))
+			using (var formMapStream = new FileStream(Path.Combine(basePath, formMapFileName), FileMode.Open, FileAccess.Read))
 			{
-				var deserialised = serialisationFormatter.Deserialize(manifestStream);
+				var deserialised = serialisationFormatter.Deserialize(formMapStream);
 				if (!(deserialised is Dictionary<string, IList<string>>))
 				{
 					throw new ArgumentException("fileName");
@@ -38,10 +38,10 @@ namespace Garteno.FleetData.FormFinder
 			var retDict = new Dictionary<string, IEnumerable<string>>();
 			foreach (var uiid in uiids)
 			{
-				IList<string> l;
-				if (formMap.TryGetValue(uiid, out l))
+				IList<string> forms;
+				if (formMap.TryGetValue(uiid, out forms))
 				{
-					retDict.Add(uiid, l);
+					retDict.Add(uiid, forms);
 				}
 			}
 			return retDict;
