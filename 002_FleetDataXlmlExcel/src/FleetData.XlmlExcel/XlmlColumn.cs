@@ -18,10 +18,10 @@ namespace Garteno.FleetData.Xlml
 
         internal XlmlColumn(XDocument xlmlDocument)
         {
-            XElement tmp = new XElement(XlmlWorkbook.Namespace+"Data");
-            tmp.SetAttributeValue(XlmlWorkbook.Namespace+"Type","String");
+            XElement data = new XElement(XlmlWorkbook.Namespace+"Data");
+            data.SetAttributeValue(XlmlWorkbook.Namespace+"Type","String");
             ColumnElement = new XElement(XlmlWorkbook.Namespace + "Cell");
-            ColumnElement.Add(tmp);
+            ColumnElement.Add(data);
         }
         internal XlmlColumn(XElement columnElement)
         {

@@ -185,7 +185,6 @@ namespace Garteno.FleetData.Xlml
 
             // If the index is not given default to 1-based 
             // index calculation:
-            var value = GetValue(cellNode);
             index = 1;
             foreach (var item in cells)
             {
@@ -195,8 +194,8 @@ namespace Garteno.FleetData.Xlml
 
                 // If the current node has an index attribute... get it.
                 // If not, just use the previous index incremented.
-                long tmp;
-                if (TryGetIndexAttribute(item, out tmp)) index = tmp + 1;
+                long itemIndex;
+                if (TryGetIndexAttribute(item, out itemIndex)) index = itemIndex + 1;
                 else index++;
             }
             return index;

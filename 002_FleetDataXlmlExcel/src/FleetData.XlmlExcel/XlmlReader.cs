@@ -59,8 +59,7 @@ namespace Garteno.FleetData.Xlml
         }
         public string[] GetColumnData(string fileName, string worksheetName, string columnName)
         {
-            var c = XlmlWorkbook.Read(fileName);
-            return c.Worksheets[worksheetName].GetColumnData(columnName);
+            return XlmlWorkbook.Read(fileName).Worksheets[worksheetName].GetColumnData(columnName);
         }
     }
 }

@@ -311,7 +311,6 @@ namespace Garteno.FleetData.Xlml
             }
             XElement tableNode = WorksheetElement.Element(XlmlWorkbook.Namespace + "Table");
             long columnCount = ColumnCount;
-            long rowCount = RowCount;
             var results = new List<string>();
             long columnNumber = ColumnSet.Columns[columnName].Index;
             foreach (XElement row in tableNode.Elements(XlmlWorkbook.Namespace + "Row"))
