@@ -138,8 +138,7 @@ namespace Garteno.FleetData.Xlml
                 throw new ArgumentOutOfRangeException(ToString()+string.Format(".ValueInColumn(string) : Cannot a find the column '{0}'",columnName));
             }
             long index;
-            XElement cell;
-            if (ColumnHeaderIndex.TryGetValue(columnName, out index) && NodeIndex.TryGetValue(index, out cell))
+            if (ColumnHeaderIndex.TryGetValue(columnName, out index) && NodeIndex.ContainsKey(index))
             {
                 UpdateColumn(index, value);
             }
@@ -281,9 +280,7 @@ namespace Garteno.FleetData.Xlml
                     RowElement.Add(xlmlColumn.ColumnElement);
                 }
                 NodeIndex.Add(index, xlmlColumn.ColumnElement);
-                _valueIndex = null;
-                _columnHeaderIndex = null;
-                _columns = null;
+                ClearCachedValues();
             }
         }
         public void UpdateColumn(long index, string newRowName)
@@ -305,6 +302,10 @@ namespace Garteno.FleetData.Xlml
                 NodeIndex[index].Add(data);
             }
             UpdateCellIndex(NodeIndex[index], index);
+            ClearCachedValues();
+        }
+        private void ClearCachedValues()
+        {
             _valueIndex = null;
             _columnHeaderIndex = null;
             _columns = null;

@@ -117,6 +117,7 @@ namespace Garteno.FleetData.Xlml
 
         public void Save()
         {
+            // Loading an exclusive workbook opens _lockedFile, so load before looking at it:
             XDocument document = XlmlDocument;
             if (_lockedFile == null)
             {
